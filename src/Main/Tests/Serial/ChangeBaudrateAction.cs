@@ -1,0 +1,31 @@
+using System;
+using OBRELIA.Obdario.CrashRemote;
+using OBRELIA.Obdario.Hybrid;
+using Testexec;
+
+namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
+{
+    class ChangeBaudrateAction : TestTreeEntry
+    {
+        private readonly int _newBaudrate;
+
+        public ChangeBaudrateAction(int newBaudrate)
+            : base(string.Format(Properties.Resources.Serial_ChangeBaudTo, newBaudrate), canFail: true)
+        {
+            _newBaudrate = newBaudrate;
+        }
+
+        public override TestResult Perform(IoControllerConnection connection)
+        {
+            if (((StreamConnection)connection).SerialPort == null)
+            {
+                throw new Exception("Serial port property not set");
+            }
+
+            // switch serial port baudrate to new value
+            ((StreamConnection)connection).SerialPort.BaudRate = _newBaudrate;
+
+            return new TestResult(TestTreeEntryStatus.Success, Properties.Resources.OK);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using OBRELIA.Obdario.CrashRemote;
+using OBRELIA.Obdario.Hybrid;
+using Testexec;
+
+namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
+{
+    internal class RestoreSystemBaudrate : TestTreeEntry
+    {
+        public RestoreSystemBaudrate() : base(Properties.Resources.Serial_RestoreSystemBaud, canFail: true)
+        {}
+
+        public override TestResult Perform(IoControllerConnection connection)
+        {
+            if (((StreamConnection)connection).SerialPort == null)
+            {
+                throw new Exception("Serial port property not set");
+            }
+
+            // restore serial port baudrate to original value
+            ((StreamConnection)connection).SerialPort.BaudRate = Context.SystemBaudrate;
+
+            return new TestResult(TestTreeEntryStatus.Success, Properties.Resources.OK);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using OBRELIA.Obdario.CrashRemote;
+using OBRELIA.Obdario.Hybrid;
+using Testexec;
+
+namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
+{
+    internal class SetDtrAction : TestTreeEntry
+    {
+        private readonly bool _value;
+
+        public SetDtrAction(bool value) 
+            : base(Properties.Resources.Test_SetDtrAction)
+        {
+            _value = value;
+        }
+
+        public override TestResult Perform(IoControllerConnection connection)
+        {
+            ((StreamConnection)connection).RtsEnable = _value;
+            return new TestResult(TestTreeEntryStatus.Success, Properties.Resources.OK);
+        }
+    }
+}
