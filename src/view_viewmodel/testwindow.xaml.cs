@@ -51,7 +51,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
             GridSchedule.ColumnDefinitions[0].Width = new GridLength(Settings.Default.TestWindow_SplitterPos);
 
             ApplyModuleType();
-            UpdateStatus(Resources.StatusIdle);
+            UpdateStatus(Properties.Resources.StatusIdle);
         }
 
         private void ApplyModuleType() {
@@ -92,11 +92,11 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
 
         private void StartTest() {
             if (RadSerial.IsChecked == true && string.IsNullOrEmpty(CboSerialPort.Text)) {
-                MessageBox.Show(this, Resources.ComPortEmpty);
+                MessageBox.Show(this, Properties.Resources.ComPortEmpty);
                 return;
             }
             if (RadTcp.IsChecked == true && TxtHostname.Text.Trim() == string.Empty) {
-                MessageBox.Show(this, Resources.HostnameEmpty);
+                MessageBox.Show(this, Properties.Resources.HostnameEmpty);
                 return;
             }
             
@@ -135,7 +135,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
             
             TestContext context = new TestContext(((App)Application.Current).SelectedType);
             try {
-                UpdateStatus(Resources.StatusTestRunning);
+                UpdateStatus(Properties.Resources.StatusTestRunning);
 
                 // ------- do the actual tests -------
                 _testTree.Execute(context);
@@ -146,32 +146,32 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                 if (context.Connection != null) {
                     ((StreamConnection)context.Connection).Dispose();
                 }
-                UpdateStatus(Resources.StatusIdle);
+                UpdateStatus(Properties.Resources.StatusIdle);
             } catch (Exception e) {
-                UpdateStatus(string.Format(Resources.StatusException, e.Message));
+                UpdateStatus(string.Format(Properties.Resources.StatusException, e.Message));
             }
 
             string interprerations = string.Join("\n", _testTree.TotalInterpretation.ToArray());
             if (interprerations.Length > 0) {
-                interprerations = "\n" + Resources.PossibleCause + "\n" + interprerations;
+                interprerations = "\n" + Properties.Resources.PossibleCause + "\n" + interprerations;
             }
 
             _diagnosticThread = null;
             Dispatcher.Invoke(new Action(delegate {
                 PgrStatus.Visibility = Visibility.Collapsed;
                 if (_testTree.IsAborted) {
-                    MessageBox.Show(this, Resources.TestAborted,
-                            Resources.TestAbortedCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(this, Properties.Resources.TestAborted,
+                            Properties.Resources.TestAbortedCaption, MessageBoxButton.OK, MessageBoxImage.Error);
                 } else if (_testTree.TotalStatus == TestTreeEntryStatus.Fail
                         || _testTree.TotalStatus == TestTreeEntryStatus.Exception) {
-                    MessageBox.Show(this, Resources.TestErrors + interprerations,
-                            Resources.TestErrorsCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(this, Properties.Resources.TestErrors + interprerations,
+                            Properties.Resources.TestErrorsCaption, MessageBoxButton.OK, MessageBoxImage.Error);
                 } else if (_testTree.TotalStatus == TestTreeEntryStatus.Warning) {
-                    MessageBox.Show(this, Resources.TestWarnings + interprerations,
-                            Resources.TestWarningsCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(this, Properties.Resources.TestWarnings + interprerations,
+                            Properties.Resources.TestWarningsCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 } else {
-                    MessageBox.Show(this, Resources.TestSuccess,
-                            Resources.TestSuccessCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show(this, Properties.Resources.TestSuccess,
+                            Properties.Resources.TestSuccessCaption, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 CmdAbort.IsEnabled = false;
                 CmdSaveResult.IsEnabled = true;
@@ -216,7 +216,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
         }
 
         private void cmdAbort_Click(object sender, RoutedEventArgs e) {
-            UpdateStatus(Resources.StatusAborting);
+            UpdateStatus(Properties.Resources.StatusAborting);
             CmdAbort.IsEnabled = false;
             _testTree.Abort();
         }
@@ -231,7 +231,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
             };
             if (saveFileDialog.ShowDialog() == true) {
                 ReportHelper.Generate(saveFileDialog.FileName, _testTree);
-                MessageBox.Show(this, Resources.ReportSaved);
+                MessageBox.Show(this, Properties.Resources.ReportSaved);
             }
         }
 
@@ -292,7 +292,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                 CustomerVersionSpecs versionSpecs = CustomerVersionSpecs.ReadFromFile(dlg.FileName);
                 // Save in app settings
                 versionSpecs.SaveToAppSettings();
-                MessageBox.Show(this, Resources.CustomerVersionsFileImported);
+                MessageBox.Show(this, Properties.Resources.CustomerVersionsFileImported);
             }
         }
 
@@ -310,7 +310,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                 string filename = dlg.FileName;
                 CustomerVersionSpecs versionSpecs = CustomerVersionSpecs.LoadFromAppSettings();
                 versionSpecs.WriteToFile(filename);
-                MessageBox.Show(this, Resources.CustomerVersionsFileSaved);
+                MessageBox.Show(this, Properties.Resources.CustomerVersionsFileSaved);
             }
         }
 
@@ -388,7 +388,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
         private void Window_Closing(object sender, CancelEventArgs e) {
             if (_diagnosticThread != null) {
                 _testTree.Abort();
-                MessageBox.Show(this, Resources.PleaseWaitTestFinish);
+                MessageBox.Show(this, Properties.Resources.PleaseWaitTestFinish);
                 e.Cancel = true;
             }
         }

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using OBRELIA.Obdario.DiagnosticTool.Core.ModuleType;
 using System.Diagnostics;
 using System.Windows;
 

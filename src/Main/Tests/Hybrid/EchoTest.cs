@@ -4,7 +4,6 @@ using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
 using OBRELIA.Obdario.Hybrid;
 using OBRELIA.Util.Logging;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 {

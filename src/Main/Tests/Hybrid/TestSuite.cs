@@ -3,7 +3,6 @@ using System.Linq;
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
 using OBRELIA.Obdario.DiagnosticTool.Tests.IoBoard;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 {

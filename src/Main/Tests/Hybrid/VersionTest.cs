@@ -1,7 +1,6 @@
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
 using OBRELIA.Obdario.Hybrid;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 {

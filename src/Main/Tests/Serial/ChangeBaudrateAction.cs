@@ -1,7 +1,6 @@
 using System;
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.Hybrid;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 {
@@ -10,7 +9,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
         private readonly int _newBaudrate;
 
         public ChangeBaudrateAction(int newBaudrate)
-            : base(string.Format(Properties.Resources.Serial_ChangeBaudTo, newBaudrate), canFail: true)
+            : base(string.Format(Properties.Resources.Serial_ChangeBaudTo, newBaudrate), isActionNotTest: true)
         {
             _newBaudrate = newBaudrate;
         }

@@ -1,13 +1,12 @@
 using System;
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.Hybrid;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 {
     internal class RestoreSystemBaudrate : TestTreeEntry
     {
-        public RestoreSystemBaudrate() : base(Properties.Resources.Serial_RestoreSystemBaud, canFail: true)
+        public RestoreSystemBaudrate() : base(Properties.Resources.Serial_RestoreSystemBaud, isActionNotTest: true)
         {}
 
         public override TestResult Perform(IoControllerConnection connection)

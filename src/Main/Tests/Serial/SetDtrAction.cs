@@ -1,6 +1,5 @@
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.Hybrid;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 {

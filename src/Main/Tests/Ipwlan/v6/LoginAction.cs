@@ -1,7 +1,6 @@
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
 using OBRELIA.Obdario.DiagnosticTool.Util;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.V6
 {

@@ -2,7 +2,6 @@ using System;
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
 using OBRELIA.Obdario.Hybrid;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.V6
 {

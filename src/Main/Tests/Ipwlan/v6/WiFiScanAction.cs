@@ -2,7 +2,6 @@ using System.Threading;
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
 using OBRELIA.Obdario.DiagnosticTool.Util;
-using Testexec;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.V6
 {
