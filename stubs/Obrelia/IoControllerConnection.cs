@@ -69,14 +69,14 @@ namespace OBRELIA.Obdario.CrashRemote
 
         public Cs3Info Cs3ReadInfo()
         {
-            Dictionary<string, string> fields = Cs3Fields(Cs3Command("ReadInfo;"));
+            Dictionary<string, string> fields = Cs3Fields(Cs3Body(Cs3Command("ReadInfo;")));
             return new Cs3Info(int.Parse(fields["PR"]), int.Parse(fields["OH"]),
                 Cs3Protocol.DecodeTime(fields["TI"]), Convert.ToInt32(fields["ER"], 16));
         }
 
         public Cs3Profile Cs3ReadProfile(int profile)
         {
-            Dictionary<string, string> fields = Cs3Fields(Cs3Command("ReadProfile:V:" + profile + ";"));
+            Dictionary<string, string> fields = Cs3Fields(Cs3Body(Cs3Command("ReadProfile:V:" + profile + ";")));
             return new Cs3Profile(fields["TT"], int.Parse(fields["P1"]), int.Parse(fields["P2"]));
         }
 
