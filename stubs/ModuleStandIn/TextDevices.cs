@@ -16,6 +16,7 @@ namespace ModuleStandIn
 {
     internal abstract class TextDevice
     {
+        private readonly StringBuilder _commandLine = new StringBuilder();
         private volatile bool _pinging;
 
         protected TextDevice(Session session, ModuleOptions options)
@@ -28,15 +29,33 @@ namespace ModuleStandIn
 
         protected ModuleOptions Options { get; private set; }
 
-        protected bool Pinging
+        /// <summary>
+        /// The echoed command line: the command when <paramref name="c"/> ends it, else null.
+        /// A key during a ping ends the ping.
+        /// </summary>
+        protected string CommandLine(char c)
         {
-            get { return _pinging; }
+            if (_pinging)
+            {
+                _pinging = false;
+                return null;
+            }
+            if (c != '\r')
+            {
+                _commandLine.Append(c);
+                Session.Write(c.ToString());
+                return null;
+            }
+            string command = _commandLine.ToString();
+            _commandLine.Clear();
+            Session.Write("\r\n");
+            return command;
         }
 
         /// <summary>A character that reaches the device.</summary>
         public abstract void Receive(char c);
 
-        /// <summary>Pings <paramref name="address"/> once a second and writes each result, until <see cref="StopPing"/>.</summary>
+        /// <summary>Pings <paramref name="address"/> once a second and writes each result, until a key comes (<see cref="CommandLine"/>).</summary>
         protected void StartPing(string address, Func<int, PingReply, string> resultLine, string end)
         {
             _pinging = true;
@@ -62,18 +81,12 @@ namespace ModuleStandIn
                 }
             }) { IsBackground = true }.Start();
         }
-
-        protected void StopPing()
-        {
-            _pinging = false;
-        }
     }
 
     /// <summary>The MatchPort b/g: its setup banner ('x' while it starts) and its monitor mode ('z').</summary>
     internal class MatchPortBg : TextDevice
     {
         private readonly byte[][] _records = new byte[10][];
-        private readonly StringBuilder _line = new StringBuilder();
         private bool _monitorMode;
 
         public MatchPortBg(Session session, ModuleOptions options)
@@ -105,21 +118,9 @@ namespace ModuleStandIn
                 }
                 return;
             }
-            if (Pinging)
-            {
-                StopPing(); // any key ends the ping
+            string command = CommandLine(c);
+            if (command == null)
                 return;
-            }
-            if (c != '\r')
-            {
-                _line.Append(c);
-                Session.Write(c.ToString());
-                return;
-            }
-
-            string command = _line.ToString();
-            _line.Clear();
-            Session.Write("\r\n");
             if (command.Length == 2 && command[0] == 'G' && char.IsDigit(command[1]))
             {
                 Session.Write(HexRecord(_records[command[1] - '0']) + "0>");
@@ -221,21 +222,9 @@ namespace ModuleStandIn
                     return;
             }
 
-            if (Pinging)
-            {
-                StopPing(); // any key ends the ping
-                return;
-            }
-            if (c != '\r')
-            {
-                _line.Append(c);
-                Session.Write(c.ToString());
-                return;
-            }
-            string command = _line.ToString();
-            _line.Clear();
-            Session.Write("\r\n");
-            Execute(command);
+            string command = CommandLine(c);
+            if (command != null)
+                Execute(command);
         }
 
         private void EnterCommandLine()
