@@ -23,7 +23,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.UnitTests
         {
             TestTreeEntry tree = TestSuiteFactory.Build(new BuildTestTreeConfig
                 {
-                    ModuleType = type, Address = address, ConnectivityTest = connectivityTest, BgProConfigPassword = string.Empty
+                    ModuleType = type, Address = address, ConnectivityTest = connectivityTest
                 });
             tree.Execute(new TestContext(type));
             return tree;

@@ -16,18 +16,17 @@ namespace OBRELIA.Obdario.DiagnosticTool.ViewModel
         private readonly TestTreeEntry _entry;
         private bool _isExpanded;
 
+        /// <param name="entry">The step.</param>
+        /// <param name="parent">The view model of the step's parent, null for the root.</param>
         public TestTreeEntryViewModel(TestTreeEntry entry, TestTreeEntryViewModel parent)
         {
             _entry = entry;
-            Parent = parent;
             _isExpanded = true;
             Children = entry.Children.Select(child => new TestTreeEntryViewModel(child, this)).ToList();
             entry.StateChanged += Entry_StateChanged;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-
-        public TestTreeEntryViewModel Parent { get; private set; }
 
         public List<TestTreeEntryViewModel> Children { get; private set; }
 
