@@ -22,7 +22,7 @@ namespace ModuleStandIn
         private const int UpperTransponderBound = 0x00FF;
         private const int LowerLogBound = 0x0100;
         private const int UpperLogBound = 0x01FF;
-        private const byte Refused = 1;
+        internal const byte Refused = 1;
 
         private readonly TcpListener _listener;
         private readonly List<Session> _sessions = new List<Session>();
@@ -85,8 +85,10 @@ namespace ModuleStandIn
         }
 
         /// <summary>The reply frame of the hybrid board, the ACC or the CS3 to a request frame.</summary>
-        internal byte[] Answer(MEKCommand command, byte[] data)
+        internal byte[] Answer(byte[] frame)
         {
+            var command = (MEKCommand)frame[4];
+            byte[] data = ObdarioFrame.Data(frame);
             lock (_state)
             {
                 switch (command)
@@ -114,8 +116,8 @@ namespace ModuleStandIn
                     case MEKCommand.AccGetStatus when Options.IsActive:
                         return Reply(command, Encoding.ASCII.GetBytes(Options.HasIoController ? Options.IpWlanVersion : Options.AccVersionLine));
                     case MEKCommand.EnterNonativeCommandMode when Options.HasCs3 && data[0] == (byte)SelectableController.Cs3:
-                        string text = Encoding.ASCII.GetString(data, 2, data[1]);
-                        return Build(MEKCommand.ExitNonativeCommandMode, 0, ObdarioFrame.NonNativeData(SelectableController.Cs3, Cs3Answer(text), false));
+                        return Build(MEKCommand.ExitNonativeCommandMode, 0,
+                            ObdarioFrame.NonNativeData(SelectableController.Cs3, Cs3Answer(ObdarioFrame.NonNativeText(frame)), false));
                     default:
                         return Build(command == MEKCommand.EnterNonativeCommandMode ? MEKCommand.ExitNonativeCommandMode : command, Refused);
                 }
@@ -292,7 +294,7 @@ namespace ModuleStandIn
                     TextDevice device;
                     if (!TrySelect((SelectableController)data[0], out device))
                     {
-                        Write(_module.Build(command, 1));
+                        Write(_module.Build(command, Module.Refused));
                         break;
                     }
                     _selected = device;
@@ -303,7 +305,7 @@ namespace ModuleStandIn
                     Write(_module.Build(command, 0));
                     break;
                 default:
-                    Write(_module.Answer(command, data));
+                    Write(_module.Answer(frame));
                     break;
             }
         }
