@@ -22,8 +22,10 @@ namespace OBRELIA.Obdario.DiagnosticTool.Util
         public static CustomerVersionSpecs ReadFromFile(string filename)
         {
             var xmlSerializer = new XmlSerializer(typeof (CustomerVersionSpecs));
-            TextReader tw = new StreamReader(filename);
-            return (CustomerVersionSpecs) xmlSerializer.Deserialize(tw);    
+            using (TextReader tw = new StreamReader(filename))
+            {
+                return (CustomerVersionSpecs) xmlSerializer.Deserialize(tw);
+            }
         }
 
         public void WriteToFile(string filename)

@@ -218,7 +218,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests
                         return TestTreeEntryStatus.Fail;
                     if (Children.Any(x => x.TotalStatus == TestTreeEntryStatus.Running) || _status == TestTreeEntryStatus.Running)
                         return TestTreeEntryStatus.Running;
-                    if (Children.Any(x => x.TotalStatus == TestTreeEntryStatus.Warning))
+                    if (Children.Any(x => x.TotalStatus == TestTreeEntryStatus.Warning) || _status == TestTreeEntryStatus.Warning)
                         return TestTreeEntryStatus.Warning;
                     if (Children.All(x => x.TotalStatus == TestTreeEntryStatus.Success) && _status == TestTreeEntryStatus.Success)
                         return TestTreeEntryStatus.Success;
@@ -284,7 +284,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests
             catch (Exception ex)
             {
                 Log.InfoFormat("Exception during test step: " + ex);
-                LogLine(ex.Message);
+                LogLine("{0}", ex.Message);
                 _status = TestTreeEntryStatus.Exception;
                 ResultText = Resources.Error;
             }

@@ -42,8 +42,12 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.MatchPortBg
             string response = MatchPortBgHelper.EnterMode(connection, 'x');
             LogLine(response);
             int i = response.IndexOf("Software version ", StringComparison.Ordinal);
+            if (i < 0)
+                return new TestResult(TestTreeEntryStatus.Fail, Resources.InvalidResponse);
             response = response.Substring(i + 17);
             int j = response.IndexOf(" \r\n", StringComparison.Ordinal);
+            if (j < 0)
+                return new TestResult(TestTreeEntryStatus.Fail, Resources.InvalidResponse);
             response = response.Substring(0, j);
             LogLine();
             LogLine(Resources.Version, response);

@@ -42,6 +42,8 @@ namespace OBRELIA.Obdario.DiagnosticTool.UnitTests
 
             definition.WriteToFile(file);
             CustomerVersionSpecs.ReadFromFile(file).SaveToAppSettings();
+            // saved again to the file just loaded
+            CustomerVersionSpecs.LoadFromAppSettings().WriteToFile(file);
 
             Assert.Equal("MEK-CP 2.40", Settings.Default.CustomerHybridTypeVersion);
             Assert.Equal("v6 (version 1.0.2.6)", Settings.Default.CustomerV6Firmware);

@@ -142,13 +142,14 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
 
                 // ------- finalize -------
 
+                UpdateStatus(Properties.Resources.StatusIdle);
+            } catch (Exception e) {
+                UpdateStatus(string.Format(Properties.Resources.StatusException, e.Message));
+            } finally {
                 // dispose the connection
                 if (context.Connection != null) {
                     ((StreamConnection)context.Connection).Dispose();
                 }
-                UpdateStatus(Properties.Resources.StatusIdle);
-            } catch (Exception e) {
-                UpdateStatus(string.Format(Properties.Resources.StatusException, e.Message));
             }
 
             string interprerations = string.Join("\n", _testTree.TotalInterpretation.ToArray());
@@ -268,7 +269,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
             CmdClear.IsEnabled = false;
 
             _connectivityTestOnly = false;
-            BuildTestTree(sender, null);
+            ApplyModuleType();
         }
 
         private void mnuExpandAll_Click(object sender, RoutedEventArgs e) {
@@ -355,7 +356,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                 case ModuleType.CrashPlusRemote:
                     fileExt += "remote"; break;
                 default:
-                    throw new NotSupportedException();
+                    return ".versionspecs";
             }
             switch (selectedModuleType.WirelessType) {
                 case WirelessType.None:
@@ -367,7 +368,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                         case InteractionType.NotApplicable:
                             break;
                         default:
-                            throw new NotSupportedException();
+                            break;
                     }
                     fileExt += ".versionspecs";
                     break;
@@ -380,7 +381,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                 case WirelessType.V6WiFi:
                     fileExt += "_v6"; goto case WirelessType.None;
                 default:
-                    throw new NotSupportedException();
+                    goto case WirelessType.None;
             }
             return fileExt;
         }

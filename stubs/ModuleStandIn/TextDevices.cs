@@ -93,7 +93,7 @@ namespace ModuleStandIn
             : base(session, options)
         {
             for (int i = 0; i < _records.Length; i++)
-                _records[i] = new byte[126];
+                _records[i] = new byte[128];
             // record 0: own IP address (0.0.0.0: DHCP) and at 72 the MEKM address;
             // record 8: at 2 the security (WPA2, PSK, CCMP group), from 3 the SSID, at 69 the pairwise cipher (CCMP)
             IPAddress.Parse(options.Server).GetAddressBytes().CopyTo(_records[0], 72);

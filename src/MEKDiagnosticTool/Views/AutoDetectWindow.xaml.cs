@@ -59,6 +59,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views
 				return;
 			}
 			_comPortToTest = CboSerialPort.Text;
+			string bgProPassword = TxtBgProPassword.Password;
 			Settings.Default.LastSerialPort = _comPortToTest;
 			SetActive(true);
 			Thread th = new Thread(() =>
@@ -70,7 +71,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views
 				_autoDetectErrorMessage = null;
 				try
 				{
-					_moduleType = autoDetect.Detect(_comPortToTest, TxtBgProPassword.Password);
+					_moduleType = autoDetect.Detect(_comPortToTest, bgProPassword);
 				}
 				catch (Exception ex)
 				{

@@ -82,6 +82,8 @@ namespace OBRELIA.Obdario.DiagnosticTool.Util
                             };
                     }
 
+                    // module detected, no need to try the other baud rates
+                    break;
                 }
 
             }

@@ -31,6 +31,8 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.MatchPortBgPro
             }
             catch (ObdarioIOException)
             {
+                //Return from ping
+                connection.WriteString("\r");
                 return new TestResult(TestTreeEntryStatus.Fail, Properties.Resources.Wifi_Ping_Exception);
             }
         }

@@ -21,6 +21,11 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.MatchPortBgPro
             connection.WaitFor("(enable)##");
             int startIdx = result.IndexOf("<?xml ", StringComparison.Ordinal);
             int endIdx = result.IndexOf("</configrecord>", StringComparison.Ordinal);
+            if (startIdx < 0 || endIdx < 0)
+            {
+                LogLine(result);
+                return new TestResult(TestTreeEntryStatus.Fail, Properties.Resources.InvalidResponse);
+            }
             result = result.Substring(startIdx, endIdx + "</configrecord>".Length - startIdx);
             string address;
             try

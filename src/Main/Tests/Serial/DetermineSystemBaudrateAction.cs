@@ -28,7 +28,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
                 connection.ResetIoController();
             }
 
-            foreach (var baud in new[] { 9600, 115000 })
+            foreach (var baud in new[] { 9600, 115200 })
             {
                 ((StreamConnection)connection).SerialPort.BaudRate = baud;
 

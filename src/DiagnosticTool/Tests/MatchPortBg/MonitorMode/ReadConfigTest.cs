@@ -50,7 +50,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.MatchPortBg.MonitorMode
                 {
                     throw new FormatException("Wrong data format: Expected data type 0x10, got: " + recordStr);
                 }
-                if (offset + length > 126)
+                if (offset + length > record.Length)
                 {
                     throw new ArgumentOutOfRangeException();
                 }

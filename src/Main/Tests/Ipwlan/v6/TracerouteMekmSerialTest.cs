@@ -40,7 +40,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.V6
                 return new TestResult(TestTreeEntryStatus.Fail, Resources.InvalidResponse);
             }
 
-            var modifiedResponse = response.Substring(tracertStart, response.LastIndexOf("root@SystemV6:~", StringComparison.Ordinal) - tracertStart);
+            var modifiedResponse = response.Substring(tracertStart, response.LastIndexOf("root@SystemV6:", StringComparison.Ordinal) - tracertStart);
 
             LogLine(modifiedResponse);
 
