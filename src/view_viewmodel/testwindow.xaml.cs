@@ -366,7 +366,6 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                         case InteractionType.Passive:
                             fileExt += "_pas"; break;
                         case InteractionType.NotApplicable:
-                            break;
                         default:
                             break;
                     }
