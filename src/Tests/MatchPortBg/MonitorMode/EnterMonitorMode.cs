@@ -26,18 +26,4 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.MatchPortBg.MonitorMode
             return new TestResult(TestTreeEntryStatus.Success, Resources.OK);
         }
     }
-
-    class ExitMonitorMode : TestTreeEntry
-    {
-        public ExitMonitorMode()
-            : base(Resources.Test_Bg_ExitMonitor, false)
-        {
-        }
-
-        public override TestResult Perform(IoControllerConnection connection)
-        {
-            connection.WriteString("QU\r");
-            return new TestResult(TestTreeEntryStatus.Success, Resources.OK);
-        }
-    }
 }
