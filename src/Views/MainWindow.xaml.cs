@@ -11,7 +11,6 @@ using OBRELIA.Obdario.DiagnosticTool.Properties;
 using OBRELIA.Obdario.DiagnosticTool.Tests;
 using OBRELIA.Obdario.DiagnosticTool.Util;
 using OBRELIA.Obdario.DiagnosticTool.ViewModel;
-using OBRELIA.Obdario.Hybrid;
 
 
 
@@ -148,7 +147,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
             } finally {
                 // dispose the connection
                 if (context.Connection != null) {
-                    ((StreamConnection)context.Connection).Dispose();
+                    context.Connection.Dispose();
                 }
             }
 

@@ -1,7 +1,6 @@
 using System;
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
-using OBRELIA.Obdario.Hybrid;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 {
@@ -22,7 +21,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
             DateTime? clock = null;
             try
             {
-                clock = ((HybridConnection)connection).ReadClock();
+                clock = connection.ReadClock();
             }
             catch (FormatException)
             {

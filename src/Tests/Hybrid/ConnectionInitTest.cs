@@ -1,6 +1,5 @@
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
-using OBRELIA.Obdario.Hybrid;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 {
@@ -13,8 +12,8 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 
         public override TestResult Perform(IoControllerConnection connection)
         {
-            ((HybridConnection)connection).ObdarioInit();
-            uint addr = ((HybridConnection)connection).ModuleAddress;
+            connection.ObdarioInit();
+            uint addr = connection.ModuleAddress;
             Context.HybridInited = true;
             return new TestResult(TestTreeEntryStatus.Success, addr.ToString("X4"));
         }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
-using OBRELIA.Obdario.Hybrid;
 using OBRELIA.Util.Logging;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
@@ -18,7 +17,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
         {
             // Hybridboard echoes everything, even transponder ID messages
             var writeBuffer = new byte[]{0x01, 0x02, 0x03, 0x04};
-            ((StreamConnection)connection).Write(writeBuffer, 0, writeBuffer.Length);
+            connection.Write(writeBuffer, 0, writeBuffer.Length);
             
             var readBuffer = new byte[writeBuffer.Length];
             connection.ReadExact(readBuffer, 0, readBuffer.Length);

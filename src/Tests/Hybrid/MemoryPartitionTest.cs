@@ -1,6 +1,5 @@
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
-using OBRELIA.Obdario.Hybrid;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 {
@@ -13,7 +12,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 
         public override TestResult Perform(IoControllerConnection connection)
         {
-            var part = ((HybridConnection)connection).ReadMemoryPartiton();
+            var part = connection.ReadMemoryPartiton();
 
             LogLine(string.Format(Resources.Hybrid_MemoryPartition, 0, part.UpperTransponderBound, part.LowerLogBound, part.UpperLogBound));
             LogLine(string.Format(Resources.Hybrid_LogPointer, part.OldestAndNextLogEntryPos));

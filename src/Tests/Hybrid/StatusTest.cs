@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using OBRELIA.Obdario.CrashRemote;
 using OBRELIA.Obdario.DiagnosticTool.Properties;
-using OBRELIA.Obdario.Hybrid;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
 {
@@ -19,7 +18,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
                 return new TestResult(TestTreeEntryStatus.Warning, Resources.Skipped);
             }
 
-            var status = ((HybridConnection)connection).GetModuleStatus();
+            var status = connection.GetModuleStatus();
             var resultStrings = new List<string>{ status.IsLoggedOn ? Resources.Hybrid_LoggedOn : Resources.Hybrid_NotLoggedOn};
             if (status.IsCrash)
             {

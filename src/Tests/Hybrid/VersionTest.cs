@@ -21,7 +21,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Hybrid
             GetVersionResponse response;
             try
             {
-                response = ((HybridConnection)connection).GetVersion();
+                response = connection.GetVersion();
             }
             catch (ObdarioIOException)
             {

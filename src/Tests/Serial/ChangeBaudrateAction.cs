@@ -1,6 +1,5 @@
 using System;
 using OBRELIA.Obdario.CrashRemote;
-using OBRELIA.Obdario.Hybrid;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 {
@@ -16,13 +15,13 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 
         public override TestResult Perform(IoControllerConnection connection)
         {
-            if (((StreamConnection)connection).SerialPort == null)
+            if (connection.SerialPort == null)
             {
                 throw new Exception("Serial port property not set");
             }
 
             // switch serial port baudrate to new value
-            ((StreamConnection)connection).SerialPort.BaudRate = _newBaudrate;
+            connection.SerialPort.BaudRate = _newBaudrate;
 
             return new TestResult(TestTreeEntryStatus.Success, Properties.Resources.OK);
         }

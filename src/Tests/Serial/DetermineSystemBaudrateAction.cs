@@ -17,7 +17,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 
         public override TestResult Perform(IoControllerConnection connection)
         {
-            if (((StreamConnection)connection).SerialPort == null)
+            if (connection.SerialPort == null)
             {
                 throw new Exception("Serial port property not set");
             }
@@ -30,11 +30,11 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 
             foreach (var baud in new[] { 9600, 115200 })
             {
-                ((StreamConnection)connection).SerialPort.BaudRate = baud;
+                connection.SerialPort.BaudRate = baud;
 
                 if (_moduleType.HasIoBoard)
                 {
-                    ((StreamConnection)connection).ClearInBuffer();
+                    connection.ClearInBuffer();
                     // send a reset after changing the baud rate to check if module ID will be returned
                     connection.DtrReset();
 
@@ -49,7 +49,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
                 {
                     try
                     {
-                        ((HybridConnection)connection).GetModuleAddress();
+                        connection.GetModuleAddress();
                         Context.SystemBaudrate = baud;
                         return new TestResult(TestTreeEntryStatus.Success, baud.ToString());
                     }

@@ -1,6 +1,5 @@
 using System;
 using OBRELIA.Obdario.CrashRemote;
-using OBRELIA.Obdario.Hybrid;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 {
@@ -11,13 +10,13 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 
         public override TestResult Perform(IoControllerConnection connection)
         {
-            if (((StreamConnection)connection).SerialPort == null)
+            if (connection.SerialPort == null)
             {
                 throw new Exception("Serial port property not set");
             }
 
             // restore serial port baudrate to original value
-            ((StreamConnection)connection).SerialPort.BaudRate = Context.SystemBaudrate;
+            connection.SerialPort.BaudRate = Context.SystemBaudrate;
 
             return new TestResult(TestTreeEntryStatus.Success, Properties.Resources.OK);
         }

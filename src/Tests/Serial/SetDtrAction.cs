@@ -1,5 +1,4 @@
 using OBRELIA.Obdario.CrashRemote;
-using OBRELIA.Obdario.Hybrid;
 
 namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 {
@@ -15,7 +14,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.Serial
 
         public override TestResult Perform(IoControllerConnection connection)
         {
-            ((StreamConnection)connection).RtsEnable = _value;
+            connection.RtsEnable = _value;
             return new TestResult(TestTreeEntryStatus.Success, Properties.Resources.OK);
         }
     }
