@@ -264,10 +264,10 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests
             LogLines.Add(string.Empty);
         }
 
-        protected void LogLine(string format, params object[] arg0)
+        protected void LogLine(string format, params object[] args)
         {
-            Log.InfoFormat(format,arg0);
-            LogLines.Add(string.Format(format, arg0));
+            Log.InfoFormat(format,args);
+            LogLines.Add(string.Format(format, args));
         }
     }
 }

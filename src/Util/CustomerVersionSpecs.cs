@@ -56,19 +56,19 @@ namespace OBRELIA.Obdario.DiagnosticTool.Util
 
         public void SaveToAppSettings()
         {
-            var szdefault = Properties.Settings.Default;
-            szdefault.CustomerHybridTypeVersion = HybridTypeVersion;
-            szdefault.CustomerCrashRemoteVersion = CrashRemote;
-            szdefault.CustomerAccWlanVersion = AccWlan;
-            szdefault.CustomerAccWlanAccVersion = AccWlanAcc;
-            szdefault.CustomerIoControllerVersion = IoController;
-            szdefault.CustomerIpWlanVersion = IpWlan;
-            szdefault.CustomerIpWlanAccVersion = IpWlanAcc;
-            szdefault.CustomerMatchPortBgFirmware = MatchPortBg;
-            szdefault.CustomerMatchPortBgProFirmware = MatchPortBgPro;
-            szdefault.CustomerAccBluetoothVersion = AccBluetooth;
-            szdefault.CustomerV6Firmware = V6;
-            szdefault.Save(); 
+            var settings = Properties.Settings.Default;
+            settings.CustomerHybridTypeVersion = HybridTypeVersion;
+            settings.CustomerCrashRemoteVersion = CrashRemote;
+            settings.CustomerAccWlanVersion = AccWlan;
+            settings.CustomerAccWlanAccVersion = AccWlanAcc;
+            settings.CustomerIoControllerVersion = IoController;
+            settings.CustomerIpWlanVersion = IpWlan;
+            settings.CustomerIpWlanAccVersion = IpWlanAcc;
+            settings.CustomerMatchPortBgFirmware = MatchPortBg;
+            settings.CustomerMatchPortBgProFirmware = MatchPortBgPro;
+            settings.CustomerAccBluetoothVersion = AccBluetooth;
+            settings.CustomerV6Firmware = V6;
+            settings.Save(); 
         }
     }
 }

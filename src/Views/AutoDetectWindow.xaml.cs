@@ -96,7 +96,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views
 
 		}
 
-		private void button1_Click(object sender, RoutedEventArgs e)
+		private void cmdCancel_Click(object sender, RoutedEventArgs e)
 		{
 			DialogResult = false;
 

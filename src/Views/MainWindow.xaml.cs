@@ -151,9 +151,9 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                 }
             }
 
-            string interprerations = string.Join("\n", _testTree.TotalInterpretation.ToArray());
-            if (interprerations.Length > 0) {
-                interprerations = "\n" + Properties.Resources.PossibleCause + "\n" + interprerations;
+            string interpretations = string.Join("\n", _testTree.TotalInterpretation.ToArray());
+            if (interpretations.Length > 0) {
+                interpretations = "\n" + Properties.Resources.PossibleCause + "\n" + interpretations;
             }
 
             _diagnosticThread = null;
@@ -164,10 +164,10 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
                             Properties.Resources.TestAbortedCaption, MessageBoxButton.OK, MessageBoxImage.Error);
                 } else if (_testTree.TotalStatus == TestTreeEntryStatus.Fail
                         || _testTree.TotalStatus == TestTreeEntryStatus.Exception) {
-                    MessageBox.Show(this, Properties.Resources.TestErrors + interprerations,
+                    MessageBox.Show(this, Properties.Resources.TestErrors + interpretations,
                             Properties.Resources.TestErrorsCaption, MessageBoxButton.OK, MessageBoxImage.Error);
                 } else if (_testTree.TotalStatus == TestTreeEntryStatus.Warning) {
-                    MessageBox.Show(this, Properties.Resources.TestWarnings + interprerations,
+                    MessageBox.Show(this, Properties.Resources.TestWarnings + interpretations,
                             Properties.Resources.TestWarningsCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 } else {
                     MessageBox.Show(this, Properties.Resources.TestSuccess,
