@@ -22,7 +22,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Util
                     connection.WriteString("\r\n");
                     var bytes = new byte[100];
                     Thread.Sleep(1000);  // Wait for some time to seed all login text
-                    int length = connection.Read(bytes, 0, 100);
+                    connection.Read(bytes, 0, bytes.Length);
                     var login = Encoding.ASCII.GetString(bytes);
 
                     if (!login.Contains(loginSequence))

@@ -307,9 +307,8 @@ namespace OBRELIA.Obdario.DiagnosticTool.Views {
             };
             if (dlg.ShowDialog() == true) {
                 // Read app settings
-                string filename = dlg.FileName;
                 CustomerVersionSpecs versionSpecs = CustomerVersionSpecs.LoadFromAppSettings();
-                versionSpecs.WriteToFile(filename);
+                versionSpecs.WriteToFile(dlg.FileName);
                 MessageBox.Show(this, Properties.Resources.CustomerVersionsFileSaved);
             }
         }

@@ -46,8 +46,7 @@ namespace OBRELIA.Obdario.DiagnosticTool.Tests.IoBoard.Bootsequence
                         }
                         throw;
                     }
-                    var command = response.Command;
-                    switch (command)
+                    switch (response.Command)
                     {
                         //Crash Remote 3 Clock SYNC time
                         case MEKCommand.EnterNonativeCommandMode:
